@@ -1,0 +1,11 @@
+namespace GraphicsCard {
+    /// <summary>
+    /// The kind of controller driving a cooler.
+    /// </summary>
+    enum NV_GPU_COOLER_CONTROLLER
+    {
+        NONE = 0,
+        ADI,
+        INTERNAL
+    };
+}
