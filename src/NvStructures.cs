@@ -59,6 +59,43 @@ namespace GraphicsCard
         public NV_GPU_PSTATE20_BASE_VOLTAGE_ENTRY[] base_voltages;
     }
 
+    internal enum NV_GPU_PERF_PSTATE_ID
+    {
+        P0 = 0
+    }
+
+    /// <summary>
+    /// Every pstate is sent at full size, so CreateObject fills each one's clocks and voltages too.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_PERF_PSTATES20_INFO_V2
+    {
+        public uint version;
+        public uint flags;
+        public uint num_pstates;
+        public uint num_clocks;
+        public uint num_base_voltages;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_GPU_PSTATE20_PSTATES)]
+        public NV_GPU_PERF_PSTATE[] pstates;
+        public uint num_ov_voltages;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_GPU_PSTATE20_BASE_VOLTAGES)]
+        public NV_GPU_PSTATE20_BASE_VOLTAGE_ENTRY[] ov_voltages;
+
+        public static NV_GPU_PERF_PSTATES20_INFO_V2 CreateObject()
+        {
+            NV_GPU_PERF_PSTATES20_INFO_V2 obj = new NV_GPU_PERF_PSTATES20_INFO_V2();
+            obj.version = (uint)(NvAPI_CONST.VERSION2 | Marshal.SizeOf(typeof(NV_GPU_PERF_PSTATES20_INFO_V2)));
+            obj.pstates = new NV_GPU_PERF_PSTATE[NvAPI_CONST.MAX_GPU_PSTATE20_PSTATES];
+            for (int i = 0; i < obj.pstates.Length; ++i)
+            {
+                obj.pstates[i].clocks = new NV_GPU_PSTATE20_CLOCK_ENTRY[NvAPI_CONST.MAX_GPU_PSTATE20_CLOCKS];
+                obj.pstates[i].base_voltages = new NV_GPU_PSTATE20_BASE_VOLTAGE_ENTRY[NvAPI_CONST.MAX_GPU_PSTATE20_BASE_VOLTAGES];
+            }
+            obj.ov_voltages = new NV_GPU_PSTATE20_BASE_VOLTAGE_ENTRY[NvAPI_CONST.MAX_GPU_PSTATE20_BASE_VOLTAGES];
+            return obj;
+        }
+    }
+
     internal enum NV_GPU_PERF_PSTATE20_CLOCK_TYPE_ID
     {
         SINGLE = 0,
@@ -90,6 +127,26 @@ namespace GraphicsCard
         public uint max_power;
         public uint unknown7;
     }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_POWER_INFO_V1
+    {
+        public uint version;
+        public byte valid;
+        public byte count;
+        public byte padding1;
+        public byte padding2;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_POWER_ENTRIES_PER_GPU)]
+        public NV_GPU_POWER_INFO_ENTRY[] entries;
+
+        public static NV_GPU_POWER_INFO_V1 CreateObject()
+        {
+            NV_GPU_POWER_INFO_V1 obj = new NV_GPU_POWER_INFO_V1();
+            obj.version = (uint)(NvAPI_CONST.VERSION1 | Marshal.SizeOf(typeof(NV_GPU_POWER_INFO_V1)));
+            obj.entries = new NV_GPU_POWER_INFO_ENTRY[NvAPI_CONST.MAX_POWER_ENTRIES_PER_GPU];
+            return obj;
+        }
+    }
     
     [StructLayout(LayoutKind.Sequential)]
     internal struct NV_GPU_POWER_STATUS_ENTRY
@@ -98,6 +155,23 @@ namespace GraphicsCard
         public uint unknown2;
         public uint power;
         public uint unknown3;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_POWER_STATUS_V1
+    {
+        public uint version;
+        public uint count;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_POWER_ENTRIES_PER_GPU)]
+        public NV_GPU_POWER_STATUS_ENTRY[] entries;
+
+        public static NV_GPU_POWER_STATUS_V1 CreateObject()
+        {
+            NV_GPU_POWER_STATUS_V1 obj = new NV_GPU_POWER_STATUS_V1();
+            obj.version = (uint)(NvAPI_CONST.VERSION1 | Marshal.SizeOf(typeof(NV_GPU_POWER_STATUS_V1)));
+            obj.entries = new NV_GPU_POWER_STATUS_ENTRY[NvAPI_CONST.MAX_POWER_ENTRIES_PER_GPU];
+            return obj;
+        }
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -177,6 +251,26 @@ namespace GraphicsCard
         public uint is_present;
         public uint frequency;
     }
+
+    /// <summary>
+    /// The domain array is indexed by NV_GPU_PUBLIC_CLOCK_ID; frequencies are in kHz.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_CLOCK_FREQUENCIES_V1
+    {
+        public uint version;
+        public NV_GPU_CLOCK_FREQUENCIES_CLOCK_TYPE clock_type;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_GPU_PUBLIC_CLOCKS)]
+        public NV_GPU_PUBLIC_CLOCK_INFO[] domain;
+
+        public static NV_GPU_CLOCK_FREQUENCIES_V1 CreateObject()
+        {
+            NV_GPU_CLOCK_FREQUENCIES_V1 obj = new NV_GPU_CLOCK_FREQUENCIES_V1();
+            obj.version = (uint)(NvAPI_CONST.VERSION1 | Marshal.SizeOf(typeof(NV_GPU_CLOCK_FREQUENCIES_V1)));
+            obj.domain = new NV_GPU_PUBLIC_CLOCK_INFO[NvAPI_CONST.MAX_GPU_PUBLIC_CLOCKS];
+            return obj;
+        }
+    }
     
     [StructLayout(LayoutKind.Sequential)]
     internal struct NV_GPU_THERMAL_INFO_ENTRY
@@ -190,11 +284,48 @@ namespace GraphicsCard
     }
 
     [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_THERMAL_INFO_V2
+    {
+        public uint version;
+        public byte count;
+        public byte flags;
+        public byte padding1;
+        public byte padding2;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_THERMAL_ENTRIES_PER_GPU)]
+        public NV_GPU_THERMAL_INFO_ENTRY[] entries;
+
+        public static NV_GPU_THERMAL_INFO_V2 CreateObject()
+        {
+            NV_GPU_THERMAL_INFO_V2 obj = new NV_GPU_THERMAL_INFO_V2();
+            obj.version = (uint)(NvAPI_CONST.VERSION2 | Marshal.SizeOf(typeof(NV_GPU_THERMAL_INFO_V2)));
+            obj.entries = new NV_GPU_THERMAL_INFO_ENTRY[NvAPI_CONST.MAX_THERMAL_ENTRIES_PER_GPU];
+            return obj;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
     internal struct NV_GPU_THERMAL_LIMIT_ENTRY
     {
         public uint controller;
         public uint value;
         public uint flags;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_THERMAL_LIMIT_V2
+    {
+        public uint version;
+        public uint flags;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_THERMAL_ENTRIES_PER_GPU)]
+        public NV_GPU_THERMAL_LIMIT_ENTRY[] entries;
+
+        public static NV_GPU_THERMAL_LIMIT_V2 CreateObject()
+        {
+            NV_GPU_THERMAL_LIMIT_V2 obj = new NV_GPU_THERMAL_LIMIT_V2();
+            obj.version = (uint)(NvAPI_CONST.VERSION2 | Marshal.SizeOf(typeof(NV_GPU_THERMAL_LIMIT_V2)));
+            obj.entries = new NV_GPU_THERMAL_LIMIT_ENTRY[NvAPI_CONST.MAX_THERMAL_ENTRIES_PER_GPU];
+            return obj;
+        }
     }
     
     /// <summary>
@@ -208,6 +339,30 @@ namespace GraphicsCard
         public int default_max_temperature;
         public int current_temperature;
         public NV_THERMAL_TARGET target;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_THERMAL_SETTINGS_V2
+    {
+        public uint version;
+        public uint count;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_THERMAL_SENSORS_PER_GPU)]
+        public NV_GPU_THERMAL_SENSOR[] sensors;
+
+        public static NV_GPU_THERMAL_SETTINGS_V2 CreateObject()
+        {
+            NV_GPU_THERMAL_SETTINGS_V2 obj = new NV_GPU_THERMAL_SETTINGS_V2();
+            obj.version = (uint)(NvAPI_CONST.VERSION2 | Marshal.SizeOf(typeof(NV_GPU_THERMAL_SETTINGS_V2)));
+            obj.sensors = new NV_GPU_THERMAL_SENSOR[NvAPI_CONST.MAX_THERMAL_SENSORS_PER_GPU];
+            return obj;
+        }
+    }
+
+    internal enum NV_THERMAL_TARGET
+    {
+        GPU = 1,
+        MEMORY = 2,
+        ALL = 15
     }
     
     internal enum NV_THERMAL_CONTROLLER
@@ -234,6 +389,113 @@ namespace GraphicsCard
     {
         NVAPI_INACTIVE = 0,
         NVAPI_ACTIVE = 1
+    }
+
+    /// <summary>
+    /// Sizes in KB.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_DISPLAY_DRIVER_MEMORY_INFO_V3
+    {
+        public uint version;
+        public uint dedicated_video_memory;
+        public uint available_dedicated_video_memory;
+        public uint system_video_memory;
+        public uint shared_system_memory;
+        public uint cur_available_dedicated_video_memory;
+        public uint dedicated_video_memory_evictions_size;
+        public uint dedicated_video_memory_eviction_count;
+
+        public static NV_DISPLAY_DRIVER_MEMORY_INFO_V3 CreateObject()
+        {
+            NV_DISPLAY_DRIVER_MEMORY_INFO_V3 obj = new NV_DISPLAY_DRIVER_MEMORY_INFO_V3();
+            obj.version = (uint)(NvAPI_CONST.VERSION3 | Marshal.SizeOf(typeof(NV_DISPLAY_DRIVER_MEMORY_INFO_V3)));
+            return obj;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_COOLER_SETTINGS_V1
+    {
+        public uint version;
+        public uint count;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_COOLER_PER_GPU)]
+        public NV_GPU_COOLER_SETTINGS_ITEM[] coolers;
+
+        public static NV_GPU_COOLER_SETTINGS_V1 CreateObject()
+        {
+            NV_GPU_COOLER_SETTINGS_V1 obj = new NV_GPU_COOLER_SETTINGS_V1();
+            obj.version = (uint)(NvAPI_CONST.VERSION1 | Marshal.SizeOf(typeof(NV_GPU_COOLER_SETTINGS_V1)));
+            obj.coolers = new NV_GPU_COOLER_SETTINGS_ITEM[NvAPI_CONST.MAX_COOLER_PER_GPU];
+            return obj;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_COOLER_LEVELS_V1
+    {
+        public uint version;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_COOLER_PER_GPU)]
+        public NV_GPU_COOLER_LEVELS_ITEM[] coolers;
+
+        public static NV_GPU_COOLER_LEVELS_V1 CreateObject()
+        {
+            NV_GPU_COOLER_LEVELS_V1 obj = new NV_GPU_COOLER_LEVELS_V1();
+            obj.version = (uint)(NvAPI_CONST.VERSION1 | Marshal.SizeOf(typeof(NV_GPU_COOLER_LEVELS_V1)));
+            obj.coolers = new NV_GPU_COOLER_LEVELS_ITEM[NvAPI_CONST.MAX_COOLER_PER_GPU];
+            return obj;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_FAN_COOLERS_STATUS_V1
+    {
+        public uint version;
+        public uint count;
+        public uint reserved1;
+        public uint reserved2;
+        public uint reserved3;
+        public uint reserved4;
+        public uint reserved5;
+        public uint reserved6;
+        public uint reserved7;
+        public uint reserved8;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_FAN_COOLER_ENTRIES_PER_GPU)]
+        public NV_GPU_FAN_COOLERS_STATUS_ENTRY[] entries;
+
+        public static NV_GPU_FAN_COOLERS_STATUS_V1 CreateObject()
+        {
+            NV_GPU_FAN_COOLERS_STATUS_V1 obj = new NV_GPU_FAN_COOLERS_STATUS_V1();
+            obj.version = (uint)(NvAPI_CONST.VERSION1 | Marshal.SizeOf(typeof(NV_GPU_FAN_COOLERS_STATUS_V1)));
+            obj.entries = new NV_GPU_FAN_COOLERS_STATUS_ENTRY[NvAPI_CONST.MAX_FAN_COOLER_ENTRIES_PER_GPU];
+            return obj;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct NV_GPU_FAN_COOLERS_CONTROL_V1
+    {
+        public uint version;
+        public uint flags;
+        public uint count;
+        public uint reserved1;
+        public uint reserved2;
+        public uint reserved3;
+        public uint reserved4;
+        public uint reserved5;
+        public uint reserved6;
+        public uint reserved7;
+        public uint reserved8;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = NvAPI_CONST.MAX_FAN_COOLER_ENTRIES_PER_GPU)]
+        public NV_GPU_FAN_COOLERS_CONTROL_ENTRY[] entries;
+
+        public static NV_GPU_FAN_COOLERS_CONTROL_V1 CreateObject()
+        {
+            NV_GPU_FAN_COOLERS_CONTROL_V1 obj = new NV_GPU_FAN_COOLERS_CONTROL_V1();
+            obj.version = (uint)(NvAPI_CONST.VERSION1 | Marshal.SizeOf(typeof(NV_GPU_FAN_COOLERS_CONTROL_V1)));
+            obj.entries = new NV_GPU_FAN_COOLERS_CONTROL_ENTRY[NvAPI_CONST.MAX_FAN_COOLER_ENTRIES_PER_GPU];
+            return obj;
+        }
     }
 
 }

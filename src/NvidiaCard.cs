@@ -7,7 +7,7 @@ namespace GraphicsCard
     /// Wraps one physical NVIDIA GPU, holding both its NVAPI handle and its NVML device handle so
     /// each library can be queried for the same card.
     /// </summary>
-    class NvidiaCard : IGraphicsCard
+    public class NvidiaCard : IGraphicsCard
     {
         IntPtr gpu_handle;
         IntPtr device_handle;
@@ -622,11 +622,10 @@ namespace GraphicsCard
             try
             {
                 NV_GPU_THERMAL_LIMIT_V2 thermal_limit = NV_GPU_THERMAL_LIMIT_V2.CreateObject();
-                // The raw limit value is stored without dividing by 256, unlike the thermal range.
                 if (NvAPI_METHOD.GPU_ClientThermalPoliciesGetLimit(gpu_handle, ref thermal_limit) == NvAPI_STATUS.OK
-                     && overclock_value.core_temperature != thermal_limit.entries[0].value)
+                     && overclock_value.core_temperature != thermal_limit.entries[0].value / 256)
                 {
-                    overclock_value.core_temperature = (int)thermal_limit.entries[0].value;
+                    overclock_value.core_temperature = (int)(thermal_limit.entries[0].value / 256);
                     modify_flags |= 2UL;
                 }
             }
@@ -636,9 +635,9 @@ namespace GraphicsCard
             {
                 NV_GPU_POWER_STATUS_V1 power_status = NV_GPU_POWER_STATUS_V1.CreateObject();
                 if (NvAPI_METHOD.GPU_ClientPowerPoliciesGetStatus(gpu_handle, ref power_status) == NvAPI_STATUS.OK
-                    && overclock_value.card_power != power_status.entries[0].power)
+                    && overclock_value.card_power != power_status.entries[0].power / 1000)
                 {
-                    overclock_value.card_power = (int)power_status.entries[0].power;
+                    overclock_value.card_power = (int)(power_status.entries[0].power / 1000);
                     modify_flags |= 64UL;
                 }
             }

@@ -3,6 +3,11 @@ namespace GraphicsCard
     using System;
     using System.Runtime.InteropServices;
 
+    internal static class NvML_STATUS
+    {
+        public const int NVML_SUCCESS = 0;
+    }
+
     /// <summary>
     /// Three 64-bit fields in a row, 24 bytes; Int64 keeps counts above 4 GB intact.
     /// </summary>
