@@ -79,7 +79,7 @@ namespace GraphicsCard
 
         // Gets the clock frequency info
         public delegate int GPU_GetAllClockFrequencies_Delegate(IntPtr gpu_handle, ref NV_GPU_CLOCK_FREQUENCIES_V1 clocks);
-        [FunctionId(0x1BD69F49)]
+        [FunctionId(0xDCB616C3u)]
         public static GPU_GetAllClockFrequencies_Delegate GPU_GetAllClockFrequencies;
 
         // Gets the performance state info, including frequency and voltage

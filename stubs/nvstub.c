@@ -380,7 +380,7 @@ static const struct { uint32_t id; void *function; } functions[] = {
     { 0x0150E828, Initialize }, { 0x9ABDD40D, EnumNvidiaDisplayHandle }, { 0x34EF9506, GetPhysicalGPUsFromDisplay },
     { 0xE5AC921F, EnumPhysicalGPUs }, { 0x1BE0B8E5, GetBusId }, { 0xCEEE8E9F, GetFullName },
     { 0x46FBEB03, GetFrameBufferSize }, { 0x5A04B644, GetFrameBufferSize }, { 0xE3640A56, GetThermalSettings },
-    { 0x5F608315, GetTachReading }, { 0x1BD69F49, GetAllClockFrequencies }, { 0x6FF81213, GetPstates20 },
+    { 0x5F608315, GetTachReading }, { 0xDCB616C3, GetAllClockFrequencies }, { 0x6FF81213, GetPstates20 },
     { 0x0F4DAE6B, SetPstates20 }, { 0x774AA982, GetMemoryInfo }, { 0x34206D86, PowerGetInfo },
     { 0x70916171, PowerGetStatus }, { 0xAD95F5ED, PowerSetStatus }, { 0x0D258BB5, ThermalGetInfo },
     { 0xE9C425A1, ThermalGetLimit }, { 0x34C0B13D, ThermalSetLimit }, { 0xDA141340, GetCoolerSettings },
