@@ -8,9 +8,9 @@ namespace GraphicsCard
         /// Version tags sit in the upper 16 bits, e.g. VERSION2 = 0x20000 = 2 &lt;&lt; 16; a caller
         /// combines one with a structure's byte size in the low bits.
         /// </summary>
-        public const int VERSION1 = (int)0x10000;
-        public const int VERSION2 = (int)0x20000;
-        public const int VERSION3 = (int)0x30000;
+        public const int VERSION1 = 0x10000;
+        public const int VERSION2 = 0x20000;
+        public const int VERSION3 = 0x30000;
 
         public const int MAX_PHYSICAL_GPUS = 64;
         public const int SHORT_STRING_MAX = 64;
