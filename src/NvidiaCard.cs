@@ -29,7 +29,7 @@ namespace GraphicsCard
                 }
                 // NVAPI fills a caller-supplied array, so 64 slots are reserved up front and
                 // gpu_count reports how many were used.
-                IntPtr[] gpu_handles = new IntPtr[64];
+                IntPtr[] gpu_handles = new IntPtr[NvAPI_CONST.MAX_PHYSICAL_GPUS];
                 UInt32 gpu_count = 0;
                 result = NvAPI_METHOD.EnumPhysicalGPUs(gpu_handles, ref gpu_count);
                 if (result != NvAPI_STATUS.OK)
@@ -134,7 +134,7 @@ namespace GraphicsCard
         protected IntPtr GetDisplayHandle()
         {
             IntPtr display_handle = IntPtr.Zero;
-            IntPtr[] gpu_handles = new IntPtr[64];
+            IntPtr[] gpu_handles = new IntPtr[NvAPI_CONST.MAX_PHYSICAL_GPUS];
             UInt32 gpu_count = 0;
             for (UInt32 display_index = 0; NvAPI_METHOD.EnumNvidiaDisplayHandle(display_index, ref display_handle) == 0; ++display_index)
             {
@@ -161,7 +161,7 @@ namespace GraphicsCard
             int result;
             int aux_data_int32 = 0;
 
-            byte[] buffer = new byte[64];
+            byte[] buffer = new byte[NvAPI_CONST.SHORT_STRING_MAX];
             result = NvAPI_METHOD.GPU_GetFullName(this.gpu_handle, buffer);
             if (result == NvAPI_STATUS.OK)
             {
@@ -233,7 +233,7 @@ namespace GraphicsCard
             {
                 // Slot 0 is read as the graphics clock and slot 4 as the memory clock; both are in
                 // kHz and stored in Hz, so 1500000 kHz becomes 1500000000 Hz.
-                NV_GPU_PUBLIC_CLOCK_INFO clock_info = clock_frequencies.domain[0];
+                NV_GPU_PUBLIC_CLOCK_INFO clock_info = clock_frequencies.domain[(int)NV_GPU_PUBLIC_CLOCK_ID.GRAPHICS];
                 if (clock_info.is_present != 0 && core_clock != clock_info.frequency * 1000L)
                 {
                     core_clock = clock_info.frequency * 1000L;
@@ -243,7 +243,7 @@ namespace GraphicsCard
                         CommonTool.Log.D("core clock by nvapi:" + core_clock / 1000 / 1000 + "MHz");
                     }
                 }
-                clock_info = clock_frequencies.domain[4];
+                clock_info = clock_frequencies.domain[(int)NV_GPU_PUBLIC_CLOCK_ID.MEMORY];
                 if (clock_info.is_present != 0 && memory_clock != clock_info.frequency * 1000L)
                 {
                     memory_clock = clock_info.frequency * 1000L;
@@ -313,8 +313,8 @@ namespace GraphicsCard
             NV_GPU_THERMAL_SETTINGS_V2 thermal_settings = NV_GPU_THERMAL_SETTINGS_V2.CreateObject();
             // The struct must carry its sensor count and array before the call, which fills at
             // most these three sensors.
-            thermal_settings.count = 3;
-            thermal_settings.sensors = new NV_GPU_THERMAL_SENSOR[3];
+            thermal_settings.count = NvAPI_CONST.MAX_THERMAL_SENSORS_PER_GPU;
+            thermal_settings.sensors = new NV_GPU_THERMAL_SENSOR[NvAPI_CONST.MAX_THERMAL_SENSORS_PER_GPU];
             result = NvAPI_METHOD.GPU_GetThermalSettings(gpu_handle, NV_THERMAL_TARGET.ALL, ref thermal_settings);
             if (result == NvAPI_STATUS.OK)
             {
