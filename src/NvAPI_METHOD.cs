@@ -165,8 +165,7 @@ namespace GraphicsCard
             }
             else
             {
-                Delegate delInitialize = Marshal.GetDelegateForFunctionPointer(ptrQueryInterface, typeof(InitializeDelegate));
-                InitializeDelegate initializeDelegate = delInitialize as InitializeDelegate;
+                InitializeDelegate initializeDelegate = Marshal.GetDelegateForFunctionPointer(ptrQueryInterface, typeof(InitializeDelegate)) as InitializeDelegate;
 
                 // Functions are bound only when initialization returns zero; on any other status
                 // every delegate field stays null, so callers must check a field for null before

@@ -53,14 +53,12 @@ namespace GraphicsCard
         static NvML_METHOD()
         {
             // If nvml.dll is missing from system32, copy it there from the NVSMI install folder.
-            string dllPath;
-            dllPath = Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\nvml.dll");
+            string dllPath = Environment.ExpandEnvironmentVariables("%SystemRoot%\\system32\\nvml.dll");
             // Nothing is done when the file already exists or when the install copy is absent; in
             // the latter case the imports fail on first call.
             if (!File.Exists(dllPath))
             {
-                string installPath;
-                installPath = Environment.ExpandEnvironmentVariables("%ProgramFiles%\\NVIDIA Corporation\\NVSMI\\nvml.dll");
+                string installPath = Environment.ExpandEnvironmentVariables("%ProgramFiles%\\NVIDIA Corporation\\NVSMI\\nvml.dll");
                 if (File.Exists(installPath))
                 {
                     // Writing into the system folder needs elevated rights; without them this

@@ -20,8 +20,7 @@ namespace GraphicsCard
         {
             try
             {
-                int result;
-                result = NvML_METHOD.Init();
+                int result = NvML_METHOD.Init();
                 if (result != NvML_STATUS.NVML_SUCCESS)
                 {
                     CommonTool.Log.E("nvml init failed with code " + result);
